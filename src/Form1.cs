@@ -324,6 +324,12 @@ namespace WindowsApplication1
         private Engine engine;
         private void alignTableCell()
         {
+            // Size and run count read best right-aligned; the √/× attribute columns from index 10
+            // on are centered.
+            dataGridView1.Columns[3].DefaultCellStyle.Alignment = DataGridViewContentAlignment.MiddleRight;
+            dataGridView1.Columns[7].DefaultCellStyle.Alignment = DataGridViewContentAlignment.MiddleRight;
+            for (int column = 10; column < dataGridView1.Columns.Count; ++column)
+                dataGridView1.Columns[column].DefaultCellStyle.Alignment = DataGridViewContentAlignment.MiddleCenter;
         }
 
         private void addTableHeaderTips()
