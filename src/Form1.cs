@@ -548,9 +548,12 @@ namespace WindowsApplication1
                         {
                             List<RowData> data = new List<RowData>();
                             // Each element must be a JSON object, because the typed foreach casts
-                            // every element and throws on anything else.
-                            foreach (JObject one in obj["children"])
+                            // every element and throws on anything else. Each folder searches a
+                            // copy of the child, so the next folder is checked against the child
+                            // as written.
+                            foreach (JObject child in obj["children"])
                             {
+                                JObject one = (JObject)child.DeepClone();
                                 if (null != one)
                                     one["path"] = new JValue(rowData.Path + "\\" + rowData.Name);
                                 List<RowData> find = searchOnce(one);
@@ -572,6 +575,10 @@ namespace WindowsApplication1
                                 result.AddRange(data);
                             else
                                 rowDatas.RemoveAt(i);
+                        }
+                        else
+                        {
+                            rowDatas.RemoveAt(i);
                         }
                     }
                     else
