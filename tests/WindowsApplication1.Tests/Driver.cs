@@ -42,14 +42,13 @@ namespace WindowsApplication1.Tests
         }
 
         /// <summary>Writes a file of size bytes, or a folder where size is negative.</summary>
-        public string Add(string relativePath, int size, int year)
+        public void Add(string relativePath, int size, int year)
         {
             string path = Path.Combine(Root, relativePath);
             Directory.CreateDirectory(0 > size ? path : Path.GetDirectoryName(path));
             if (0 <= size)
                 File.WriteAllBytes(path, new byte[size]);
             Directory.SetLastWriteTime(path, new DateTime(year, 6, 1));
-            return path;
         }
 
         public void Dispose()
