@@ -387,7 +387,7 @@ namespace WindowsApplication1
             if (null != obj["name"] && JTokenType.Null != obj["name"].Type)
                 search += obj["name"] + " ";
             if (null != obj["path"] && JTokenType.Null != obj["path"].Type)
-                search += "parent:" + obj["path"] + " ";
+                search += "parent:\"" + obj["path"] + "\" ";
             string size = formatParameter(obj["size"]);
             if (null != size)
                 search += "size:" + size + " ";

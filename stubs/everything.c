@@ -267,9 +267,29 @@ int Everything_QueryW(int wait)
     char *text = strdup(search ? search : "");
     terms = realloc(terms, (strlen(text) / 2 + 1) * sizeof(char *));
     termCount = 0;
-    char *rest = NULL;
-    for (char *term = strtok_r(text, " ", &rest); term; term = strtok_r(NULL, " ", &rest))
-        terms[termCount++] = term;
+    /* Terms are split at spaces outside double quotes, and the quotes are dropped. */
+    char *term = text;
+    char *out = text;
+    int quoted = 0;
+    for (const char *in = text;; ++in)
+    {
+        char c = *in;
+        if ('"' == c)
+            quoted = !quoted;
+        else if (c && (quoted || ' ' != c))
+            *out++ = c;
+        else
+        {
+            if (out != term)
+            {
+                *out++ = 0;
+                terms[termCount++] = term;
+                term = out;
+            }
+            if (!c)
+                break;
+        }
+    }
 
     const char *root = getenv("EVERYTHING_ROOT");
     char rootPath[PATH_MAX];

@@ -48,6 +48,17 @@ namespace WindowsApplication1.Tests
         }
 
         [Fact]
+        public void FolderWithASpaceInItsNameIsSearchedAsOnePath()
+        {
+            using (Driver driver = new Driver())
+            {
+                driver.Add("my proj/x.txt", 1, 2020);
+                DataTable table = driver.Search("{\"name\":\"proj\",\"children\":[{\"name\":\"x.txt\",\"__target\":true}]}");
+                Assert.Equal(new[] { Path.Combine(driver.Root, "my proj/x.txt") }, paths(table));
+            }
+        }
+
+        [Fact]
         public void ChildPathLimitsTheParentToThatFolder()
         {
             using (Driver driver = threeProjects())
