@@ -453,7 +453,7 @@ namespace WindowsApplication1
         /// Runs one level of the query tree and recurses into "children". It returns null when no
         /// row of this level survives, and the caller treats that as a failed match. A non-null
         /// list may still be empty: rows matched, but this level lacks "__target" and its children
-        /// added nothing.
+        /// added nothing. A query that the DLL cannot run throws, with its error code.
         /// </summary>
         private List<RowData> searchOnce(JObject obj)
         {
@@ -473,7 +473,8 @@ namespace WindowsApplication1
 
             // Within each level, results come back oldest-modified first.
             Everything_SetSort(EVERYTHING_SORT_DATE_MODIFIED_ASCENDING);
-            Everything_QueryW(true);
+            if (!Everything_QueryW(true))
+                throw new InvalidOperationException("Everything_QueryW failed with error " + Everything_GetLastError());
             List<RowData> result = new List<RowData>();
             List<RowData> rowDatas = new List<RowData>();
             // All results of this level are copied out before the loop below recurses. The DLL

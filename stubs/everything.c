@@ -19,6 +19,7 @@
 #include <sys/stat.h>
 #include <time.h>
 
+#define EVERYTHING_ERROR_IPC 2
 #define EVERYTHING_SORT_DATE_MODIFIED_ASCENDING 13
 #define FILE_ATTRIBUTE_READONLY 0x00000001
 #define FILE_ATTRIBUTE_HIDDEN 0x00000002
@@ -47,6 +48,7 @@ static size_t termCount = 0;
 static Result *results = NULL;
 static unsigned int resultCount = 0;
 static unsigned int resultRoom = 0;
+static unsigned int lastError = 0;
 
 /* Converts text between encodings into a new zero-terminated buffer of room bytes and more. */
 static char *convert(const char *to, const char *from, const char *text, size_t length, size_t room)
@@ -297,7 +299,14 @@ int Everything_QueryW(int wait)
                 && 0 == nftw(rootPath, visit, 64, FTW_PHYS);
     free(text);
     qsort(results, resultCount, sizeof(Result), compareResults);
+    /* A folder that cannot be searched stands for a search service that cannot be reached. */
+    lastError = found ? 0 : EVERYTHING_ERROR_IPC;
     return found;
+}
+
+unsigned int Everything_GetLastError(void)
+{
+    return lastError;
 }
 
 unsigned int Everything_GetNumResults(void)
