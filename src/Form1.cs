@@ -142,7 +142,7 @@ namespace WindowsApplication1
         private const int EVERYTHING_SORT_DATE_MODIFIED_DESCENDING = 14;
         private const int EVERYTHING_SORT_ATTRIBUTES_ASCENDING = 15;
         private const int EVERYTHING_SORT_ATTRIBUTES_DESCENDING = 16;
-        private const int EVERYTHING_SORT_FILE_LIST_FILENANE_ASCENDING = 17;
+        private const int EVERYTHING_SORT_FILE_LIST_FILENAME_ASCENDING = 17;
         private const int EVERYTHING_SORT_FILE_LIST_FILENAME_DESCENDING = 18;
         private const int EVERYTHING_SORT_RUN_COUNT_ASCENDING = 19;
         private const int EVERYTHING_SORT_RUN_COUNT_DESCENDING = 20;
@@ -299,22 +299,22 @@ namespace WindowsApplication1
         public static extern Boolean Everything_GetResultDateRecentlyChanged(UInt32 nIndex, out Int64 lpFileTime);
 
         [DllImport("Everything64.dll", CharSet = CharSet.Unicode)]
-        public static extern IntPtr Everything_GetResultHighlightedname(UInt32 nIndex);
+        public static extern IntPtr Everything_GetResultHighlightedFileName(UInt32 nIndex);
 
         [DllImport("Everything64.dll", CharSet = CharSet.Unicode)]
         public static extern IntPtr Everything_GetResultHighlightedPath(UInt32 nIndex);
 
         [DllImport("Everything64.dll", CharSet = CharSet.Unicode)]
-        public static extern IntPtr Everything_GetResultHighlightedFullPathAndname(UInt32 nIndex);
+        public static extern IntPtr Everything_GetResultHighlightedFullPathAndFileName(UInt32 nIndex);
 
         [DllImport("Everything64.dll")]
-        public static extern UInt32 Everything_GetRunCountFromname(String lpname);
+        public static extern UInt32 Everything_GetRunCountFromFileName(String lpFileName);
 
         [DllImport("Everything64.dll")]
-        public static extern Boolean Everything_SetRunCountFromname(String lpname, UInt32 dwRunCount);
+        public static extern Boolean Everything_SetRunCountFromFileName(String lpFileName, UInt32 dwRunCount);
 
         [DllImport("Everything64.dll")]
-        public static extern UInt32 Everything_IncRunCountFromname(String lpname);
+        public static extern UInt32 Everything_IncRunCountFromFileName(String lpFileName);
 
         private void createJavaScriptRunTime()
         {
