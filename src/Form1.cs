@@ -660,7 +660,7 @@ namespace WindowsApplication1
             List<RowData> rowDatas = searchOnce(obj);
             // A null result means the top level matched nothing, and the title then shows 0.
             if (null == rowDatas)
-                this.Text = textBox1.Text + " - " + (0).ToString() + " Results";
+                this.Text = textBox1.Text + " - 0 Results";
             else
             {
                 this.Text = textBox1.Text + " - " + rowDatas.Count.ToString() + " Results";
